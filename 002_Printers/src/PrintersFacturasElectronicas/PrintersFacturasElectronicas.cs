@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using RestSharp;
 using Utils;
 using Newtonsoft.Json.Linq;
-using AutoClosingMessageBox;
 using WW;
 using Configuracion;
 

@@ -275,6 +275,7 @@ namespace Utils
                     byteRespuestaRecibida[18],byteRespuestaRecibida[19],
                     byteRespuestaRecibida[20]
                     };
+                    _resultadoActual = byteResultadoFinal;
                 }
             }
             catch
@@ -350,6 +351,7 @@ namespace Utils
                 {
                     byteResultadoFinal = new byte[] { byteRespuestaRecibida[2],byteRespuestaRecibida[3],
                     byteRespuestaRecibida[4],byteRespuestaRecibida[5],byteRespuestaRecibida[6]};
+                    _resultadoActual = byteResultadoFinal;
                 }
                 else
                 {

@@ -1,0 +1,9 @@
+using Xunit;
+
+namespace Printers.Tests
+{
+    [CollectionDefinition("Servicios")]
+    public class ColeccionServicios : ICollectionFixture<Servicios>
+    {
+    }
+}

@@ -1,0 +1,59 @@
+using System.Diagnostics;
+using Configuracion;
+using Xunit;
+
+namespace Printers.Tests
+{
+    //Un error muestra un AutoClosingMessageBox, que se cierra solo a los 2 segundos, y no imprime nada
+    [Collection("Servicios")]
+    public class ErroresTests
+    {
+        private readonly Servicios s;
+
+        public ErroresTests(Servicios servicios)
+        {
+            s = servicios;
+        }
+
+        [Theory]
+        [InlineData("uno", true)]
+        [InlineData("1", false)]
+        [InlineData("404", true)]
+        public void unDatoNoNumericoUnServicioCaidoOUnaRespuestaQueNoEsJsonMuestranElMensaje(string dato, bool servicioActivo)
+        {
+            string ambiente = servicioActivo ? s.ambiente : "http://127.0.0.1:" + Servicios.puertoLibre();
+            ImpresoraTicket imp = s.impresora("ERROR_" + dato, "RECIBO");
+            Stopwatch reloj = Stopwatch.StartNew();
+
+            new Printers(imp, ambiente, s.dispositivos(imp)).recibo(dato, "RETAIL", "/recibos/");
+
+            Assert.True(reloj.ElapsedMilliseconds >= 1900, "no se mostró el mensaje");
+            Assert.Equal("", s.impreso("ERROR_" + dato));
+        }
+
+        [Fact]
+        public void buscarImpresoraQuitaElPrefijoYSinImpresoraMuestraElMensaje()
+        {
+            ImpresoraTicket caja = s.impresora("CAJA", "RECIBO");
+            Printers printers = new Printers(null, s.ambiente, s.dispositivos(caja));
+            Assert.Same(caja, printers.buscarImpresora("IMPRESION_RECIBO"));
+
+            printers = new Printers(null, s.ambiente, s.dispositivos(caja));
+            Stopwatch reloj = Stopwatch.StartNew();
+            Assert.Null(printers.buscarImpresora("IMPRESION_FACTURA_ELECTRONICA"));
+            Assert.True(reloj.ElapsedMilliseconds >= 1900, "no se mostró el mensaje");
+        }
+
+        [Fact]
+        public void comandaDeUnAreaSinImpresoraMuestraElMensajeYNoImprime()
+        {
+            ImpresoraTicket barra = s.impresora("SOLO_BARRA", "COMANDA_BARRA");
+            Stopwatch reloj = Stopwatch.StartNew();
+
+            new Printers(null, s.ambiente, s.dispositivos(barra)).comanda("1", "/comandas/", "COMANDA");
+
+            Assert.True(reloj.ElapsedMilliseconds >= 1900, "no se mostró el mensaje");
+            Assert.Equal("", s.impreso("SOLO_BARRA"));
+        }
+    }
+}
