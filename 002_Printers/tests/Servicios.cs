@@ -73,7 +73,7 @@ namespace Printers.Tests
                 return "";
             }
             string texto = Encoding.GetEncoding(850).GetString(File.ReadAllBytes(archivo));
-            return Regex.Replace(texto, "\x1B@|\x1B[tM3Ead].|\x1D[!V].|\x1BB..", "", RegexOptions.Singleline);
+            return Regex.Replace(texto, "\u001B@|\u001B[tM3Ead].|\u001D[!V].|\u001BB..", "", RegexOptions.Singleline);
         }
 
         public ImpresoraTicket impresora(string nombre, string documento)
