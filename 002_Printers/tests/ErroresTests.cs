@@ -15,17 +15,21 @@ namespace Printers.Tests
             s = servicios;
         }
 
+        //También con el constructor sin Dispositivos
         [Theory]
-        [InlineData("uno", true)]
-        [InlineData("1", false)]
-        [InlineData("404", true)]
-        public void unDatoNoNumericoUnServicioCaidoOUnaRespuestaQueNoEsJsonMuestranElMensaje(string dato, bool servicioActivo)
+        [InlineData("uno", true, true)]
+        [InlineData("1", false, true)]
+        [InlineData("404", true, true)]
+        [InlineData("uno", true, false)]
+        [InlineData("1", false, false)]
+        public void unDatoNoNumericoUnServicioCaidoOUnaRespuestaQueNoEsJsonMuestranElMensaje(string dato, bool servicioActivo, bool conDispositivos)
         {
             string ambiente = servicioActivo ? s.ambiente : "http://127.0.0.1:" + Servicios.puertoLibre();
             ImpresoraTicket imp = s.impresora("ERROR_" + dato, "RECIBO");
             Stopwatch reloj = Stopwatch.StartNew();
 
-            new Printers(imp, ambiente, s.dispositivos(imp)).recibo(dato, "RETAIL", "/recibos/");
+            Printers printers = conDispositivos ? new Printers(imp, ambiente, s.dispositivos(imp)) : new Printers(imp, ambiente);
+            printers.recibo(dato, "RETAIL", "/recibos/");
 
             Assert.True(reloj.ElapsedMilliseconds >= 1900, "no se mostró el mensaje");
             Assert.Equal("", s.impreso("ERROR_" + dato));

@@ -182,8 +182,8 @@ namespace Printers
             }
             else
             {
-                Console.WriteLine("Ha ocurrido un errror al Consultar Web Service en "+dis.ambiente);
-                AutoClosingMessageBox.Show("Ha ocurrido un errror al Consultar Web Service en " + dis.ambiente + ".", "", 2000, MessageBoxButtons.OK, DialogResult.None);
+                Console.WriteLine("Ha ocurrido un errror al Consultar Web Service en "+ambiente);
+                AutoClosingMessageBox.Show("Ha ocurrido un errror al Consultar Web Service en " + ambiente + ".", "", 2000, MessageBoxButtons.OK, DialogResult.None);
             }
             return null;
         }
@@ -240,16 +240,16 @@ namespace Printers
                 }
                 else
                 {
-                    Console.WriteLine("Ha ocurrido un errror al Consultar Web Service en "+dis.ambiente);
-                    AutoClosingMessageBox.Show("Ha ocurrido un errror al Consultar Web Service en " + dis.ambiente + ". " + url, "", 2000, MessageBoxButtons.OK, DialogResult.None);
+                    Console.WriteLine("Ha ocurrido un errror al Consultar Web Service en "+ambiente);
+                    AutoClosingMessageBox.Show("Ha ocurrido un errror al Consultar Web Service en " + ambiente + ". " + url, "", 2000, MessageBoxButtons.OK, DialogResult.None);
                     return null;
                 }
 
             }
             catch (Exception)
             {
-                Console.WriteLine("Ha ocurrido un errror al Consultar Web Service en " + dis.ambiente);
-                AutoClosingMessageBox.Show("Ha ocurrido un errror al Consultar Web Service en " + dis.ambiente + ". " + url, "", 2000, MessageBoxButtons.OK, DialogResult.None);
+                Console.WriteLine("Ha ocurrido un errror al Consultar Web Service en " + ambiente);
+                AutoClosingMessageBox.Show("Ha ocurrido un errror al Consultar Web Service en " + ambiente + ". " + url, "", 2000, MessageBoxButtons.OK, DialogResult.None);
                 return null;
             }
 
