@@ -118,7 +118,35 @@ namespace Comunicacion.Tests
             ComunicacionSerial programa = abrir(tipoBalanza);
 
             leer(programa, pedido, trama);
-            Assert.Equal("0.00", programa.resultadoAnterior);
+            Assert.Equal("-1.00", programa.resultadoActual);
+            Assert.Equal("", programa.resultadoAnterior);
+            programa.cerrarPuerto();
+        }
+
+        [Fact]
+        public void lasTramasErroneasGuardanElUltimoPesoHastaLaOctava()
+        {
+            ComunicacionSerial programa = abrir(3);
+            leer(programa, "P", "\u0002 12.40 lb\r");
+
+            for (int i = 1; i < 8; i++)
+            {
+                leer(programa, "P", "\u0002 12.40 kg\r");
+                Assert.Equal("12.40", programa.resultadoAnterior);
+            }
+            leer(programa, "P", "\u0002 12.40 kg\r");
+            Assert.Equal("0", programa.resultadoAnterior);
+            programa.cerrarPuerto();
+        }
+
+        [Fact]
+        public void conComaDecimalElTipo11LeeLosDecimales()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("es-EC");
+            ComunicacionSerial programa = abrir(11);
+
+            leer(programa, "R45F04,00\n", "R45F04,00:W=4E2.w=3.\r\n");
+            Assert.Equal("1,25", programa.resultadoAnterior);
             programa.cerrarPuerto();
         }
 

@@ -149,7 +149,7 @@ namespace Utils
             // Convert Value to Double using the number format
             double resultado = 0;
             double.TryParse(Encoding.Default.GetString(byteResultadoParcial).Trim()
-              , NumberStyles.AllowDecimalPoint, nfi, out resultado);
+              , NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, nfi, out resultado);
 
 
 
@@ -161,7 +161,7 @@ namespace Utils
 
             if (resultadoActual != resultadoAnterior)
             {
-                if (resultadoActual!="-1")
+                if (resultado != -1)
                 {
                     resultadoAnterior = resultadoActual;
                     this.tiempo = 1;
@@ -249,7 +249,7 @@ namespace Utils
 
             if(final > 0)
             {
-                byteResultadoFinal = System.Text.Encoding.ASCII.GetBytes(final.ToString());
+                byteResultadoFinal = System.Text.Encoding.ASCII.GetBytes(final.ToString(CultureInfo.InvariantCulture));
                 _resultadoActual = byteResultadoFinal;
             }
             else
