@@ -48,13 +48,17 @@ namespace Printers.Tests
             Assert.True(reloj.ElapsedMilliseconds >= 1900, "no se mostró el mensaje");
         }
 
-        [Fact]
-        public void comandaDeUnAreaSinImpresoraMuestraElMensajeYNoImprime()
+        //También con el constructor sin Dispositivos
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void comandaDeUnAreaSinImpresoraMuestraElMensajeYNoImprime(bool conDispositivos)
         {
             ImpresoraTicket barra = s.impresora("SOLO_BARRA", "COMANDA_BARRA");
             Stopwatch reloj = Stopwatch.StartNew();
 
-            new Printers(null, s.ambiente, s.dispositivos(barra)).comanda("1", "/comandas/", "COMANDA");
+            Printers printers = conDispositivos ? new Printers(null, s.ambiente, s.dispositivos(barra)) : new Printers(barra, s.ambiente);
+            printers.comanda("1", "/comandas/", "COMANDA");
 
             Assert.True(reloj.ElapsedMilliseconds >= 1900, "no se mostró el mensaje");
             Assert.Equal("", s.impreso("SOLO_BARRA"));

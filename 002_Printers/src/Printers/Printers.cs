@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using System;
+using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.Net;
 using Utils;
@@ -261,7 +262,7 @@ namespace Printers
         public ImpresoraTicket buscarImpresora(string documentoSolicitado)
         {
             documentoSolicitado = documentoSolicitado.Replace("IMPRESION_", "");
-            foreach (ImpresoraTicket imp in dis.impresorasTicket)
+            foreach (ImpresoraTicket imp in dis?.impresorasTicket ?? new List<ImpresoraTicket>())
             {
                 if (imp.nombreDocumento.Equals(documentoSolicitado))
                 {
