@@ -23,7 +23,7 @@ namespace Utils
         byte bdataPunto = 46;
         byte bdataCero = 30;
         byte bdataMenos = 45;
-        byte bdatauno = 49;
+        byte bdataUno = 49;
         byte bdata01 = 1;
         public int tiempo = 1;
         public ComunicacionSerial(string puerto, int tipoBalanza)
@@ -203,7 +203,7 @@ namespace Utils
 
         public void pesoEstable(byte[] resultado)
         {
-            if (resultado.Equals(new byte[] { bdataMenos, bdatauno }))
+            if (resultado.Equals(new byte[] { bdataMenos, bdataUno }))
             {
 
             }
@@ -230,11 +230,11 @@ namespace Utils
             }
             string[] array = sb.ToString().Split(':')[1].Split('.');
             var resultado = Convert.ToInt32(array.FirstOrDefault(stringToCheck => stringToCheck.Contains("W=")).Replace("W=", ""), 16);
-            int resultadodif = Convert.ToInt32(array.FirstOrDefault(stringToCheck => stringToCheck.Contains("w=")).Replace("w=", ""), 16);
+            int numeroDecimales = Convert.ToInt32(array.FirstOrDefault(stringToCheck => stringToCheck.Contains("w=")).Replace("w=", ""), 16);
 
             double final = 0;
 
-            switch (resultadodif)
+            switch (numeroDecimales)
             {
                 case 1:
                     final= resultado / 10d;
@@ -254,7 +254,7 @@ namespace Utils
             }
             else
             {
-                byteResultadoFinal = new byte[] { bdataMenos, bdatauno };
+                byteResultadoFinal = new byte[] { bdataMenos, bdataUno };
             }
             
             pesoEstable(byteResultadoFinal);
@@ -263,7 +263,7 @@ namespace Utils
         }
         private byte[] armarPeso0512(byte[] byteRespuestaRecibida)
         {
-            byte[] byteResultadoFinal = new byte[] { bdataMenos, bdatauno };
+            byte[] byteResultadoFinal = new byte[] { bdataMenos, bdataUno };
             Console.WriteLine(byteRespuestaRecibida.Length);
             try
             {
@@ -280,7 +280,7 @@ namespace Utils
             }
             catch
             {
-                byteResultadoFinal = new byte[] { bdataMenos, bdatauno };
+                byteResultadoFinal = new byte[] { bdataMenos, bdataUno };
             }
             pesoEstable(byteResultadoFinal);
 
@@ -291,26 +291,26 @@ namespace Utils
         {
             byte[] byteResultadoFinal;
             int numeroByte = 0;
-            int posisicionPunto = 0;
+            int posicionPunto = 0;
             foreach (var byteInArray in byteRespuestaRecibida)
             {
                 if (byteInArray == bdataPunto)
                 {
-                    posisicionPunto = numeroByte;
+                    posicionPunto = numeroByte;
                     break;
                 }
                 numeroByte += 1;
             }
             try
             {
-                byteResultadoFinal = new byte[] { byteRespuestaRecibida[posisicionPunto - 2], byteRespuestaRecibida[posisicionPunto - 1],
-                        byteRespuestaRecibida[posisicionPunto], byteRespuestaRecibida[posisicionPunto + 1],
-                        byteRespuestaRecibida[posisicionPunto + 2], byteRespuestaRecibida[posisicionPunto + 3]};
+                byteResultadoFinal = new byte[] { byteRespuestaRecibida[posicionPunto - 2], byteRespuestaRecibida[posicionPunto - 1],
+                        byteRespuestaRecibida[posicionPunto], byteRespuestaRecibida[posicionPunto + 1],
+                        byteRespuestaRecibida[posicionPunto + 2], byteRespuestaRecibida[posicionPunto + 3]};
                 _resultadoActual = byteResultadoFinal;
             }
             catch
             {
-                byteResultadoFinal = new byte[] { bdataMenos, bdatauno };
+                byteResultadoFinal = new byte[] { bdataMenos, bdataUno };
             }
             pesoEstable(byteResultadoFinal);
 
@@ -329,7 +329,7 @@ namespace Utils
                 }
                 else
                 {
-                    byteResultadoFinal = new byte[] { bdataMenos, bdatauno };
+                    byteResultadoFinal = new byte[] { bdataMenos, bdataUno };
                 }
                 pesoEstable(byteResultadoFinal);
                 return byteResultadoFinal;
@@ -355,7 +355,7 @@ namespace Utils
                 }
                 else
                 {
-                    byteResultadoFinal = new byte[] { bdataMenos, bdatauno };
+                    byteResultadoFinal = new byte[] { bdataMenos, bdataUno };
                     resultado = Encoding.Default.GetString(byteResultadoFinal);
                 }
                 pesoEstable(byteResultadoFinal);
@@ -387,7 +387,7 @@ namespace Utils
             s = s.Replace(" ", "");
             byte[] buffer = new byte[s.Length / 2];
             for (int i = 0; i < s.Length; i += 2)
-                buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             return buffer;
         }
         public static string ConvertHex(String hexString)
@@ -398,9 +398,7 @@ namespace Utils
 
                 for (int i = 0; i < hexString.Length; i += 2)
                 {
-                    String hs = string.Empty;
-
-                    hs = hexString.Substring(i, 2);
+                    String hs = hexString.Substring(i, 2);
                     uint decval = System.Convert.ToUInt32(hs, 16);
                     char character = System.Convert.ToChar(decval);
                     ascii += character;
