@@ -15,8 +15,7 @@ namespace Printers
 
         public string txt(string dato)
         {
-            string a = Convert.ToString(ord[dato]);
-            return a;
+            return Convert.ToString(ord[dato]);
         }
         public void imprimirEtiquetas(string json, string impNombre)
         {
@@ -24,19 +23,18 @@ namespace Printers
             ord = JObject.Parse(json);
             Console.WriteLine(impNombre);
             u.abrirImpresoraEtiquetas(impNombre);
-            string datos = txt("fecha");
+            string fecha = txt("fecha");
             string hora = txt("hora");
             string etiqueta = txt("etiqueta");
             string salida = "";
-            foreach (var item in ord["listaDetalleEtiquetaWs"])
+            foreach (JObject item in ord["listaDetalleEtiquetaWs"])
             {
-                JObject itemObject = (JObject)item;
-                string descripcion = Convert.ToString(itemObject["descripcion"]);
-                string codigoBarra = Convert.ToString(itemObject["codigoBarra"]);
+                string descripcion = Convert.ToString(item["descripcion"]);
+                string codigoBarra = Convert.ToString(item["codigoBarra"]);
                 string precioSinImpuesto = "";
                 try
                 {
-                    precioSinImpuesto = decimal.Parse(Convert.ToString(itemObject["precioSinImpuesto"])).ToString("0.00");
+                    precioSinImpuesto = decimal.Parse(Convert.ToString(item["precioSinImpuesto"])).ToString("0.00");
                 }
                 catch (Exception)
                 {
@@ -45,17 +43,17 @@ namespace Printers
                 string precioConImpuesto = "";
                 try
                 {
-                    precioConImpuesto = decimal.Parse(Convert.ToString(itemObject["precioConImpuesto"])).ToString("0.00");
+                    precioConImpuesto = decimal.Parse(Convert.ToString(item["precioConImpuesto"])).ToString("0.00");
                 }
                 catch (Exception)
                 {
 
                 }
-                string nombreSeccion = Convert.ToString(itemObject["nombreSeccion"]);
-                string nombreMarca = Convert.ToString(itemObject["nombreMarca"]);
-                string talla = Convert.ToString(itemObject["talla"]);
-                string color = Convert.ToString(itemObject["color"]);
-                string cantidad = Convert.ToString(itemObject["cantidad"]);
+                string nombreSeccion = Convert.ToString(item["nombreSeccion"]);
+                string nombreMarca = Convert.ToString(item["nombreMarca"]);
+                string talla = Convert.ToString(item["talla"]);
+                string color = Convert.ToString(item["color"]);
+                string cantidad = Convert.ToString(item["cantidad"]);
                 salida = etiqueta.Replace("[[NOMBREDELPRODUCTO]]", descripcion);
                 salida = salida.Replace("[[CODIGO]]", codigoBarra);
                 salida = salida.Replace("\n", "");
@@ -65,7 +63,7 @@ namespace Printers
                 salida = salida.Replace("[[MARCA]]", nombreMarca);
                 salida = salida.Replace("[[T]]", talla);
                 salida = salida.Replace("[[C]]", color);
-                salida = salida.Replace("[[FECHA]]", datos);
+                salida = salida.Replace("[[FECHA]]", fecha);
                 salida = salida.Replace("[[HORA]]", hora);
                 salida = salida.Replace("^PQ1,0,", "^PQ" + cantidad + ",0,");
                 u.escribirTextoSinSalto(salida);

@@ -20,8 +20,7 @@ namespace Printers
 
         public string txt(string dato)
         {
-            string a = Convert.ToString(ord[dato]);
-            return a;
+            return Convert.ToString(ord[dato]);
         }
         public void imprimir(String programa, ImpresoraTicket imp)
         {
@@ -173,16 +172,14 @@ namespace Printers
                 u.escribirTextoSinSalto("P.U. Total");
                 u.agregarSalto();
                 u.LineasIgual();
-                foreach (var item in ord["listaDetalleOrdenVenta"])
+                foreach (JObject item in ord["listaDetalleOrdenVenta"])
                 {
-
-                    JObject itemObject = (JObject)item;
                     u.agregarTextoDosLineas(u.lineaVentaDoble(
-                        Convert.ToString(itemObject["cantidadDet"]),
-                        Convert.ToString(itemObject["descripcionDet"]),
-                        Convert.ToString(itemObject["precioUnitarioDet"]),
-                        Convert.ToString(itemObject["precioTotalDet"]),
-                        itemObject["detalleImpuesto"],
+                        Convert.ToString(item["cantidadDet"]),
+                        Convert.ToString(item["descripcionDet"]),
+                        Convert.ToString(item["precioUnitarioDet"]),
+                        Convert.ToString(item["precioTotalDet"]),
+                        item["detalleImpuesto"],
                         imp.caracteresTicket
                         ));
 
@@ -194,17 +191,15 @@ namespace Printers
                     u.alineadoDerechaForce("Descuentos:" + u.retornarCaracteresDerecha(10, decimal.Parse(txt("descuentoOv")).ToString("0.00")));
                 }
                 u.alineadoDerechaForce("Subtotal:" + u.retornarCaracteresDerecha(10, decimal.Parse(txt("subTotalOv")).ToString("0.00")));
-                foreach (var item in ord["listaImpuesto"])
+                foreach (JObject item in ord["listaImpuesto"])
                 {
-                    JObject itemObject = (JObject)item;
-                    u.alineadoDerechaForce("Subtotal " + itemObject["porcentajeIm"] + "%:" + u.retornarCaracteresDerecha(10, decimal.Parse(itemObject["subTotalIm"].ToString()).ToString("0.00")));
+                    u.alineadoDerechaForce("Subtotal " + item["porcentajeIm"] + "%:" + u.retornarCaracteresDerecha(10, decimal.Parse(item["subTotalIm"].ToString()).ToString("0.00")));
                 }
-                foreach (var item in ord["listaImpuesto"])
+                foreach (JObject item in ord["listaImpuesto"])
                 {
-                    JObject itemObject = (JObject)item;
-                    if (decimal.Parse(itemObject["porcentajeIm"].ToString()) > 0)
+                    if (decimal.Parse(item["porcentajeIm"].ToString()) > 0)
                     {
-                        u.alineadoDerechaForce(itemObject["nombreIm"] + " " + itemObject["porcentajeIm"] + "%:" + u.retornarCaracteresDerecha(10, decimal.Parse(itemObject["valorIm"].ToString()).ToString("0.00")));
+                        u.alineadoDerechaForce(item["nombreIm"] + " " + item["porcentajeIm"] + "%:" + u.retornarCaracteresDerecha(10, decimal.Parse(item["valorIm"].ToString()).ToString("0.00")));
                     }
 
                 }
@@ -231,10 +226,9 @@ namespace Printers
                 u.agregarSalto();
                 u.negritaOff();
                 u.alineadoIzquierda();
-                foreach (var item in ord["listaFormaPago"])
+                foreach (JObject item in ord["listaFormaPago"])
                 {
-                    JObject itemObject = (JObject)item;
-                    u.escribirTextoSinSalto("Pago en " + itemObject["nombreFp"].ToString() + "= " + decimal.Parse(itemObject["valorFp"].ToString()).ToString("0.00"));
+                    u.escribirTextoSinSalto("Pago en " + item["nombreFp"].ToString() + "= " + decimal.Parse(item["valorFp"].ToString()).ToString("0.00"));
                     u.agregarSalto();
                 }
 

@@ -20,8 +20,7 @@ namespace Printers
 
         public string txt(string dato)
         {
-            string a = Convert.ToString(ord[dato]);
-            return a;
+            return Convert.ToString(ord[dato]);
         }
         public void imprimir(String programa, ImpresoraTicket imp)
         {
@@ -138,16 +137,14 @@ namespace Printers
 
             u.LineasGuion();
 
-            foreach (var item in ord["listaDetalleOrdenVenta"])
+            foreach (JObject item in ord["listaDetalleOrdenVenta"])
             {
-
-                JObject itemObject = (JObject)item;
                 u.agregarTextoUnaLinea(u.lineaVenta(
-                    Convert.ToString(itemObject["cantidadDet"]),
-                    Convert.ToString(itemObject["descripcionDet"]),
-                    Convert.ToString(itemObject["precioUnitarioDet"]),
-                    Convert.ToString(itemObject["precioTotalDet"]),
-                    itemObject["detalleImpuesto"],
+                    Convert.ToString(item["cantidadDet"]),
+                    Convert.ToString(item["descripcionDet"]),
+                    Convert.ToString(item["precioUnitarioDet"]),
+                    Convert.ToString(item["precioTotalDet"]),
+                    item["detalleImpuesto"],
                     imp.caracteresTicket
                     ));
 
@@ -159,17 +156,15 @@ namespace Printers
                 u.alineadoDerechaForce("Descuentos:" + u.retornarCaracteresDerecha(10, decimal.Parse(txt("descuentoOv")).ToString("0.00")));
             }
             u.alineadoDerechaForce("Subtotal:" + u.retornarCaracteresDerecha(10, decimal.Parse(txt("subTotalOv")).ToString("0.00")));
-            foreach (var item in ord["listaImpuesto"])
+            foreach (JObject item in ord["listaImpuesto"])
             {
-                JObject itemObject = (JObject)item;
-                u.alineadoDerechaForce("Subtotal " + itemObject["porcentajeIm"] + "%:" + u.retornarCaracteresDerecha(10, decimal.Parse(itemObject["subTotalIm"].ToString()).ToString("0.00")));
+                u.alineadoDerechaForce("Subtotal " + item["porcentajeIm"] + "%:" + u.retornarCaracteresDerecha(10, decimal.Parse(item["subTotalIm"].ToString()).ToString("0.00")));
             }
-            foreach (var item in ord["listaImpuesto"])
+            foreach (JObject item in ord["listaImpuesto"])
             {
-                JObject itemObject = (JObject)item;
-                if (decimal.Parse(itemObject["porcentajeIm"].ToString()) > 0)
+                if (decimal.Parse(item["porcentajeIm"].ToString()) > 0)
                 {
-                    u.alineadoDerechaForce(itemObject["nombreIm"] + " " + itemObject["porcentajeIm"] + "%:" + u.retornarCaracteresDerecha(10, decimal.Parse(itemObject["valorIm"].ToString()).ToString("0.00")));
+                    u.alineadoDerechaForce(item["nombreIm"] + " " + item["porcentajeIm"] + "%:" + u.retornarCaracteresDerecha(10, decimal.Parse(item["valorIm"].ToString()).ToString("0.00")));
                 }
 
             }
@@ -192,11 +187,10 @@ namespace Printers
             }
             u.alineadoDerechaForce(cadena + u.retornarCaracteresDerecha(10, decimal.Parse(txt("totalDiferenciaOv")).ToString("0.00")));
             u.agregarSalto();
-            foreach (var item in ord["listaFormaPago"])
+            foreach (JObject item in ord["listaFormaPago"])
             {
-                JObject itemObject = (JObject)item;
                 u.alineadoCentro();
-                u.escribirTextoSinSalto("Pago en " + itemObject["nombreFp"].ToString() + "= " + decimal.Parse(itemObject["valorFp"].ToString()).ToString("0.00"));
+                u.escribirTextoSinSalto("Pago en " + item["nombreFp"].ToString() + "= " + decimal.Parse(item["valorFp"].ToString()).ToString("0.00"));
                 u.agregarSalto();
                 u.alineadoIzquierda();
             }
