@@ -46,7 +46,6 @@ namespace Printers
                 u.agregarSalto();
                 u.agregarSalto();
                 u.negritaOff();
-                txt("razonSocialEmp");
                 u.escribirTextoSinSalto(txt("razonSocialEmp"));
                 u.agregarSalto();
                 if (!txt("nombreComercialEmp").Equals(""))
@@ -111,10 +110,10 @@ namespace Printers
                 u.alineadoDerecha();
                 Decimal sobranteFaltante = Decimal.Parse(txt("totalSobranteFaltante"));
                 Decimal sobranteFaltanteNegativo = sobranteFaltante * Decimal.MinusOne;
-                Decimal TotalEfectivoSistema = sobranteFaltanteNegativo + Decimal.Parse(txt("totalContado"));
+                Decimal totalEfectivoSistema = sobranteFaltanteNegativo + Decimal.Parse(txt("totalContado"));
                 u.escribirTextoSinSalto("(+)Total Ingresos:");
-                Decimal totalDeverdad = Decimal.Parse(txt("totalIgresos")) - Decimal.Parse(txt("totalApertura"));
-                u.agregarCaracteresDerecha(10, totalDeverdad.ToString("0.00"));
+                Decimal totalIngresos = Decimal.Parse(txt("totalIgresos")) - Decimal.Parse(txt("totalApertura"));
+                u.agregarCaracteresDerecha(10, totalIngresos.ToString("0.00"));
                 u.agregarSalto();
                 u.escribirTextoSinSalto("(+)Total Apertura:");
                 u.agregarCaracteresDerecha(10, Decimal.Parse(txt("totalApertura")).ToString("0.00"));
@@ -123,7 +122,7 @@ namespace Printers
                 u.agregarCaracteresDerecha(10, Decimal.Parse(txt("totalEgresos")).ToString("0.00"));
                 u.agregarSalto();
                 u.escribirTextoSinSalto("(a)T. Efectivo Sistema:");
-                u.agregarCaracteresDerecha(10, TotalEfectivoSistema.ToString("0.00"));
+                u.agregarCaracteresDerecha(10, totalEfectivoSistema.ToString("0.00"));
                 u.agregarSalto();
                 u.escribirTextoSinSalto("(b)T. Efectivo Contado:");
                 u.agregarCaracteresDerecha(10, Decimal.Parse(txt("totalContado")).ToString("0.00"));

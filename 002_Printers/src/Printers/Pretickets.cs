@@ -18,8 +18,7 @@ namespace Printers
 
         public string txt(string dato)
         {
-            string temp = Convert.ToString(ord[dato]);
-            return temp;
+            return Convert.ToString(ord[dato]);
         }
 
         public void imprimir(ImpresoraTicket imp)
@@ -30,9 +29,9 @@ namespace Printers
                 if (imp.imprimirLogo == true)
                 {
                     PrintDocument pd = new PrintDocument();
-                    PrinterSettings set = new PrinterSettings();
-                    set.PrinterName = imp.nombreImpresora;
-                    pd.PrinterSettings = set;
+                    PrinterSettings ps = new PrinterSettings();
+                    ps.PrinterName = imp.nombreImpresora;
+                    pd.PrinterSettings = ps;
                     pd.PrintPage += new PrintPageEventHandler(utils.imprimirLogoNegocio);
                     pd.Print();
                 }
@@ -68,9 +67,9 @@ namespace Printers
                     //Siempre RUC
                     utils.escribirTextoSinSalto("RUC: " + txt("rucEm"));
                     utils.agregarSalto();
-                    bool obli = false;
-                    bool.TryParse(txt("obligadoLlevarContabilidadEm"), out obli);
-                    if (obli == true)
+                    bool obligadoContabilidad = false;
+                    bool.TryParse(txt("obligadoLlevarContabilidadEm"), out obligadoContabilidad);
+                    if (obligadoContabilidad == true)
                     {
                         utils.agregarTexto("Obligado a llevar Contabilidad");
                     }
@@ -131,7 +130,7 @@ namespace Printers
                 utils.escribirTextoSinSalto("Cant Descripción");
                 try
                 {
-                    utils.agregarCaracteres(imp.caracteresTicket - 26, ""); ;
+                    utils.agregarCaracteres(imp.caracteresTicket - 26, "");
                 }
                 catch
                 {
@@ -143,18 +142,18 @@ namespace Printers
                 utils.LineasIgual();
                 if (imp.imprimirImpuetos == true)
                 {
-                    foreach (JObject c in ord["listaDetalleOrdenVenta"])
+                    foreach (JObject item in ord["listaDetalleOrdenVenta"])
                     {
-                        utils.agregarTextoDosLineas(utils.lineaVentaDoble(Convert.ToString(c["cantidadDet"]), Convert.ToString(c["descripcionDet"]), Convert.ToString(c["precioUnitarioDet"]), Convert.ToString(c["precioTotalDet"]), c["detalleImpuesto"], imp.caracteresTicket));
+                        utils.agregarTextoDosLineas(utils.lineaVentaDoble(Convert.ToString(item["cantidadDet"]), Convert.ToString(item["descripcionDet"]), Convert.ToString(item["precioUnitarioDet"]), Convert.ToString(item["precioTotalDet"]), item["detalleImpuesto"], imp.caracteresTicket));
                     }
                 }
                 else
                 {
-                    foreach (JObject c in ord["listaDetalleOrdenVenta"])
+                    foreach (JObject item in ord["listaDetalleOrdenVenta"])
                     {
-                        decimal precio = Decimal.Divide(decimal.Parse(Convert.ToString(c["precioTotalImpuestoDet"])), decimal.Parse(Convert.ToString(c["cantidadDet"])));
+                        decimal precio = Decimal.Divide(decimal.Parse(Convert.ToString(item["precioTotalImpuestoDet"])), decimal.Parse(Convert.ToString(item["cantidadDet"])));
                         precio = Decimal.Round(precio, 2);
-                        utils.agregarTexto(utils.lineaVentaDoble(Convert.ToString(c["cantidadDet"]), Convert.ToString(c["descripcionDet"]), Convert.ToString(precio), Convert.ToString(c["precioTotalImpuestoDet"]), c["detalleImpuesto"], imp.caracteresTicket));
+                        utils.agregarTexto(utils.lineaVentaDoble(Convert.ToString(item["cantidadDet"]), Convert.ToString(item["descripcionDet"]), Convert.ToString(precio), Convert.ToString(item["precioTotalImpuestoDet"]), item["detalleImpuesto"], imp.caracteresTicket));
                     }
                 }
                 utils.LineasIgual();
@@ -169,23 +168,23 @@ namespace Printers
                     //Impresion con impuestos
                     utils.alineadoDerechaForce("Subtotal:" + utils.retornarCaracteresDerecha(10, decimal.Parse(txt("subTotalOv")).ToString("0.00")));
 
-                    foreach (JObject c in ord["listaImpuesto"])
+                    foreach (JObject item in ord["listaImpuesto"])
                     {
-                        utils.alineadoDerechaForce("Subtotal " + c["porcentajeIm"] + "%:" + utils.retornarCaracteresDerecha(10, decimal.Parse(c["subTotalIm"].ToString()).ToString("0.00")));
+                        utils.alineadoDerechaForce("Subtotal " + item["porcentajeIm"] + "%:" + utils.retornarCaracteresDerecha(10, decimal.Parse(item["subTotalIm"].ToString()).ToString("0.00")));
                     }
 
-                    foreach (JObject c in ord["listaImpuesto"])
+                    foreach (JObject item in ord["listaImpuesto"])
                     {
-                        if (decimal.Parse(c["porcentajeIm"].ToString()) > 0)
+                        if (decimal.Parse(item["porcentajeIm"].ToString()) > 0)
                         {
-                            utils.alineadoDerechaForce(c["nombreIm"] + " " + c["porcentajeIm"] + "%:" + utils.retornarCaracteresDerecha(10, decimal.Parse(c["valorIm"].ToString()).ToString("0.00")));
+                            utils.alineadoDerechaForce(item["nombreIm"] + " " + item["porcentajeIm"] + "%:" + utils.retornarCaracteresDerecha(10, decimal.Parse(item["valorIm"].ToString()).ToString("0.00")));
                         }
                     }
                 }
 
-                bool val = false;
-                bool.TryParse(txt("aplicaPropinaRest"), out val);
-                if (val == true)
+                bool aplicaPropina = false;
+                bool.TryParse(txt("aplicaPropinaRest"), out aplicaPropina);
+                if (aplicaPropina == true)
                 {
                     utils.alineadoDerechaForce("10% Propina - TIP:" + utils.retornarCaracteresDerecha(10, decimal.Parse(txt("propinaRest")).ToString("0.00")));
                 }

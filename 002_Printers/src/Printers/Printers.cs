@@ -132,8 +132,8 @@ namespace Printers
 
             if (o != null)
             {
-                CotizacionesDetalladas fac = new CotizacionesDetalladas(o);
-                fac.imprimir(programa, impSeleccionada);
+                CotizacionesDetalladas cotizaciones = new CotizacionesDetalladas(o);
+                cotizaciones.imprimir(programa, impSeleccionada);
             }
 
         }
@@ -145,8 +145,8 @@ namespace Printers
 
             if (o != null)
             {
-                CotizacionesResumidas fac = new CotizacionesResumidas(o);
-                fac.imprimir(programa, impSeleccionada);
+                CotizacionesResumidas cotizaciones = new CotizacionesResumidas(o);
+                cotizaciones.imprimir(programa, impSeleccionada);
             }
 
         }
@@ -158,8 +158,8 @@ namespace Printers
 
             if (o != null)
             {
-                CierresCajas fac = new CierresCajas(o);
-                fac.imprimir(programa, impSeleccionada);
+                CierresCajas cierres = new CierresCajas(o);
+                cierres.imprimir(programa, impSeleccionada);
             }
 
         }
@@ -199,7 +199,7 @@ namespace Printers
 
                     string urlCompleta = ambiente + url + idlong.ToString();
 
-                    string c = "";
+                    string contenido = "";
 
                     if (ambiente == "SHOWROOM")
                     {
@@ -215,7 +215,7 @@ namespace Printers
 
                     var request = new RestRequest();
                     IRestResponse response = client.Execute(request);
-                    c = response.Content;
+                    contenido = response.Content;
 
                     Console.WriteLine("========== CONTENIDO ==========\n" + response.Content + "\n============================\n");
                     Console.WriteLine("========== ESTADO ==========\n" + response.ResponseStatus.ToString() + "\n============================\n");
@@ -229,15 +229,15 @@ namespace Printers
                         return null;
                     }
 
-                    if (c.Equals(""))
+                    if (contenido.Equals(""))
                     {
                         return null;
                     }
 
                     Utils.Utils utils = new Utils.Utils();
-                    c = utils.formatoText(c);
+                    contenido = utils.formatoText(contenido);
 
-                    return c;
+                    return contenido;
                 }
                 else
                 {

@@ -28,12 +28,12 @@ namespace Printers
                 Utils.Utils utl = new Utils.Utils();
                 if (imp.imprimirLogo)
                 {
-                    System.Drawing.Printing.PrintDocument p = new System.Drawing.Printing.PrintDocument();
+                    PrintDocument pd = new PrintDocument();
                     PrinterSettings ps = new PrinterSettings();
                     ps.PrinterName = imp.nombreImpresora;
-                    p.PrinterSettings = ps;
-                    p.PrintPage += new PrintPageEventHandler(utl.imprimirLogoNegocio);
-                    p.Print();
+                    pd.PrinterSettings = ps;
+                    pd.PrintPage += new PrintPageEventHandler(utl.imprimirLogoNegocio);
+                    pd.Print();
                 }
                 utl.abrirImpresora(imp.nombreImpresora, imp.caracteresTicket, imp.copiasTicket, imp.alturaTicket, imp.fuenteTicket, imp.interlineado, imp.numeroLineasTicket);
                 utl.alineadoCentro();
