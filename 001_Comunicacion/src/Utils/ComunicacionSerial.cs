@@ -133,7 +133,7 @@ namespace Utils
 
                 validarResultado(resultado);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 System.Console.WriteLine("Finalizar recibir respuesta");
             }
